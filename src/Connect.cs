@@ -1,7 +1,7 @@
 namespace SPViewer
 {
   using System;
-  using Microsoft.Office.Core;
+  using Microsoft.VisualStudio.CommandBars;
   using EnvDTE;
   using Extensibility;
   using System.Runtime.InteropServices;
@@ -30,7 +30,7 @@ namespace SPViewer
       object[] contextGUIDS = new object[] { };
 
       Commands commands = applicationObject.Commands;
-      _CommandBars commandBars = applicationObject.CommandBars;
+      _CommandBars commandBars = (_CommandBars)applicationObject.CommandBars;
 
       try
       {

@@ -1,6 +1,8 @@
 namespace SPViewer.Tests
 {
   using System;
+  using System.IO;
+  using System.Linq;
   using DevEnv;
   using EnvDTE;
   using Xunit;
@@ -11,7 +13,7 @@ namespace SPViewer.Tests
     [Fact]
     public void LoadingPutsTheCommandOnTheCodeWindowOnce()
     {
-      Host host = new Host();
+      Host host = new Host(string.Empty);
       host.Load(AppContext.BaseDirectory);
       host.Load(AppContext.BaseDirectory);
       Assert.Equal(new[] { "SPViewer.Connect.SPViewer" }, host.Bars["Code Window"]);
@@ -20,7 +22,7 @@ namespace SPViewer.Tests
     [Fact]
     public void OtherCommandsAreLeftAlone()
     {
-      Host host = new Host();
+      Host host = new Host(string.Empty);
       host.Load(AppContext.BaseDirectory);
       IDTCommandTarget target = (IDTCommandTarget)host.AddIns["SPViewer.Connect"].Object;
       vsCommandStatus status = vsCommandStatus.vsCommandStatusInvisible;
@@ -30,6 +32,26 @@ namespace SPViewer.Tests
       target.Exec("SPViewer.Connect.Other", vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled);
       Assert.Equal(vsCommandStatus.vsCommandStatusInvisible, status);
       Assert.False(handled);
+    }
+
+    [Fact]
+    public void ClickingSPViewerFindsTheScriptsThatCreateTheSelectedProcedure()
+    {
+      string folder = Directory.CreateTempSubdirectory().FullName;
+      Directory.CreateDirectory(Path.Combine(folder, "Old"));
+      File.WriteAllText(Path.Combine(folder, "GetUsers.sql"), "CREATE Procedure dbo.GetUsers");
+      File.WriteAllText(Path.Combine(folder, "Old", "GetUsers.sql"), "create procedure dbo.getusers");
+      File.WriteAllText(Path.Combine(folder, "GetUsersByRole.sql"), "CREATE Procedure dbo.GetUsersByRole");
+      File.WriteAllText(Path.Combine(folder, "GetUsers.txt"), "CREATE Procedure dbo.GetUsers");
+      File.WriteAllText("C:\\XMLFile.xml", "<?xml version=\"1.0\"?><Folder>" + folder + "</Folder>");
+      Host host = new Host("GetUsers");
+      host.Load(AppContext.BaseDirectory);
+      Assert.True(host.Click("SPViewer.Connect.SPViewer"));
+      Assert.Equal(new[]
+      {
+        Path.Combine(folder, "GetUsers.sql") + "(1): CREATE Procedure dbo.GetUsers",
+        Path.Combine(folder, "Old", "GetUsers.sql") + "(1): create procedure dbo.getusers",
+      }, host.Results.OrderBy(line => line, StringComparer.Ordinal));
     }
   }
 }

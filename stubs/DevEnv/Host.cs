@@ -1,12 +1,14 @@
 // A stand-in for Visual Studio, the host that loads add-ins: it reads the *.AddIn files beside it,
-// loads each add-in with a small automation model (commands and command bars) and clicks the commands
-// on the code window's context menu, as a user would.
+// loads each add-in with a small automation model (commands, command bars, the selected text, Find)
+// and clicks the commands on the code window's context menu, as a user would. No solution is open
+// here: Find searches the files under SearchPath and keeps Target, Action and ResultsLocation as set.
 namespace DevEnv
 {
   using System;
   using System.Collections.Generic;
   using System.IO;
   using System.Reflection;
+  using System.Text.RegularExpressions;
   using System.Xml.Linq;
   using EnvDTE;
   using Extensibility;
@@ -15,28 +17,37 @@ namespace DevEnv
   /// <summary>The host: its automation object, the add-ins it loaded and the commands they made.</summary>
   public class Host
   {
-    public Host()
+    public Host(string selected)
     {
+      TextSelection selection = Automation.Create<TextSelection>(null, ("Text", selected));
+      Document document = Automation.Create<Document>(null, ("Selection", selection));
+      Find find = Automation.Create<Find>((name, args) => Search());
       Commands commands = Automation.Create<Commands>((name, args) => AddNamedCommand((AddIn)args[0], (string)args[1]));
       _CommandBars bars = Automation.Create<_CommandBars>((name, args) => Bar((string)args[0]));
-      dte = Automation.Create<_DTE>(null, ("Commands", commands), ("CommandBars", bars));
+      dte = Automation.Create<_DTE>(null, ("Commands", commands), ("CommandBars", bars), ("ActiveDocument", document), ("Find", find));
     }
 
     /// <summary>The commands on each command bar, by bar name.</summary>
     public Dictionary<string, List<string>> Bars { get; } = new Dictionary<string, List<string>>();
 
+    /// <summary>The lines of Find Results 1.</summary>
+    public List<string> Results { get; } = new List<string>();
+
     /// <summary>The loaded add-ins, by ProgID.</summary>
     public Dictionary<string, AddIn> AddIns { get; } = new Dictionary<string, AddIn>();
 
-    /// <summary>Starts Visual Studio in the stand-in: shows the code window's commands and clicks each.</summary>
+    /// <summary>Starts Visual Studio in the stand-in with args[0] selected, and clicks each command of the code window.</summary>
     public static void Main(string[] args)
     {
-      Host host = new Host();
+      Host host = new Host(args.Length > 0 ? args[0] : string.Empty);
       host.Load(AppContext.BaseDirectory);
       foreach (string command in host.Bars["Code Window"])
       {
         Console.WriteLine("Code Window > " + command);
+        Console.WriteLine("Handled: " + host.Click(command));
       }
+      host.Results.ForEach(Console.WriteLine);
+      Console.WriteLine("Matching lines: " + host.Results.Count);
       host.Exit();
     }
 
@@ -101,6 +112,36 @@ namespace DevEnv
     {
       Bars.TryAdd(name, new List<string>());
       return Automation.Create<CommandBar>(null, ("Name", name));
+    }
+
+    /// <summary>Find's Execute: the lines of the files under SearchPath that hold FindWhat, into Results.</summary>
+    private vsFindResult Search()
+    {
+      Find find = dte.Find;
+      Results.Clear();
+      if (!Directory.Exists(find.SearchPath))
+      {
+        return vsFindResult.vsFindResultNotFound;
+      }
+      string pattern = Regex.Escape(find.FindWhat);
+      if (find.MatchWholeWord)
+      {
+        pattern = @"(?<!\w)" + pattern + @"(?!\w)";
+      }
+      Regex what = new Regex(pattern, find.MatchCase ? RegexOptions.None : RegexOptions.IgnoreCase);
+      EnumerationOptions options = new EnumerationOptions { RecurseSubdirectories = find.SearchSubfolders, MatchCasing = MatchCasing.CaseInsensitive };
+      foreach (string file in Directory.EnumerateFiles(find.SearchPath, find.FilesOfType, options))
+      {
+        string[] lines = File.ReadAllLines(file);
+        for (int i = 0; i < lines.Length; i++)
+        {
+          if (what.IsMatch(lines[i]))
+          {
+            Results.Add(file + "(" + (i + 1) + "): " + lines[i]);
+          }
+        }
+      }
+      return Results.Count > 0 ? vsFindResult.vsFindResultFound : vsFindResult.vsFindResultNotFound;
     }
 
     private readonly _DTE dte;

@@ -111,20 +111,28 @@ namespace SPViewer
         string path = string.Empty;
 
         string filePath = "C:\\XMLFile.xml";
-        XmlTextReader reader = new XmlTextReader(filePath);
-        reader.XmlResolver = null;
-
-        while (reader.Read())
+        try
         {
-          if (reader.NodeType == XmlNodeType.Text)
+          using (XmlTextReader reader = new XmlTextReader(filePath))
           {
-            path = reader.Value;
+            reader.XmlResolver = null;
+
+            while (reader.Read())
+            {
+              if (reader.NodeType == XmlNodeType.Text)
+              {
+                path = reader.Value;
+              }
+            }
           }
+        }
+        catch (Exception)
+        {
         }
 
         try
         {
-          applicationObject.Find.Target = vsFindTarget.vsFindTargetSolution;
+          applicationObject.Find.Target = vsFindTarget.vsFindTargetFiles;
           applicationObject.Find.FindWhat = string.Format("CREATE Procedure dbo.{0}", keyword);
           applicationObject.Find.PatternSyntax = vsFindPatternSyntax.vsFindPatternSyntaxLiteral;
           applicationObject.Find.Action = vsFindAction.vsFindActionFind;
@@ -135,10 +143,15 @@ namespace SPViewer
           applicationObject.Find.FilesOfType = "*.sql";
           applicationObject.Find.SearchSubfolders = true;
           vsFindResult fResult = applicationObject.Find.Execute();
+          //Not found: the catch searches again without dbo.
+          if (fResult == vsFindResult.vsFindResultNotFound)
+          {
+            throw new InvalidOperationException();
+          }
         }
         catch (Exception)
         {
-          applicationObject.Find.Target = vsFindTarget.vsFindTargetSolution;
+          applicationObject.Find.Target = vsFindTarget.vsFindTargetFiles;
           applicationObject.Find.FindWhat = string.Format("CREATE Procedure {0}", keyword);
           applicationObject.Find.PatternSyntax = vsFindPatternSyntax.vsFindPatternSyntaxLiteral;
           applicationObject.Find.Action = vsFindAction.vsFindActionFind;

@@ -53,5 +53,20 @@ namespace SPViewer.Tests
         Path.Combine(folder, "Old", "GetUsers.sql") + "(1): create procedure dbo.getusers",
       }, host.Results.OrderBy(line => line, StringComparer.Ordinal));
     }
+
+    [Fact]
+    public void ClickingSPViewerSearchesWithoutDboThenWithoutSettings()
+    {
+      string folder = Directory.CreateTempSubdirectory().FullName;
+      File.WriteAllText(Path.Combine(folder, "GetOrders.sql"), "CREATE Procedure GetOrders");
+      File.WriteAllText("C:\\XMLFile.xml", "<Folder>" + folder + "</Folder>");
+      Host host = new Host("GetOrders");
+      host.Load(AppContext.BaseDirectory);
+      Assert.True(host.Click("SPViewer.Connect.SPViewer"));
+      Assert.Equal(new[] { Path.Combine(folder, "GetOrders.sql") + "(1): CREATE Procedure GetOrders" }, host.Results);
+      File.Delete("C:\\XMLFile.xml");
+      Assert.True(host.Click("SPViewer.Connect.SPViewer"));
+      Assert.Empty(host.Results);
+    }
   }
 }

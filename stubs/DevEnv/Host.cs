@@ -1,7 +1,8 @@
 // A stand-in for Visual Studio, the host that loads add-ins: it reads the *.AddIn files beside it,
 // loads each add-in with a small automation model (commands, command bars, the selected text, Find)
 // and clicks the commands on the code window's context menu, as a user would. No solution is open
-// here: Find searches the files under SearchPath and keeps Target, Action and ResultsLocation as set.
+// here: Find searches the files under SearchPath only with Target vsFindTargetFiles, and keeps Action
+// and ResultsLocation as set.
 namespace DevEnv
 {
   using System;
@@ -119,7 +120,7 @@ namespace DevEnv
     {
       Find find = dte.Find;
       Results.Clear();
-      if (!Directory.Exists(find.SearchPath))
+      if (find.Target != vsFindTarget.vsFindTargetFiles || !Directory.Exists(find.SearchPath))
       {
         return vsFindResult.vsFindResultNotFound;
       }

@@ -40,7 +40,7 @@ namespace SPViewer
 
         //Add a control for the command to the code window context menu:
         CommandBar commandBar = commandBars["Code Window"];
-        CommandBarControl commandBarControl = (CommandBarControl)command.AddControl(commandBar, 1);
+        command.AddControl(commandBar, 1);
       }
       catch (System.Exception)
       {
@@ -88,7 +88,7 @@ namespace SPViewer
       {
         if (commandName == "SPViewer.Connect.SPViewer")
         {
-          status = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled + (int)vsCommandStatus.vsCommandStatusSupported;
+          status = vsCommandStatus.vsCommandStatusEnabled + (int)vsCommandStatus.vsCommandStatusSupported;
           return;
         }
       }

@@ -100,11 +100,10 @@ namespace DevEnv
     {
       string fullName = addIn.ProgID + "." + name;
       commands.Add(fullName, addIn.ProgID);
-      CommandBarControl control = Automation.Create<CommandBarControl>(null);
       return Automation.Create<Command>((method, args) =>
       {
         Bars[((CommandBar)args[0]).Name].Add(fullName);
-        return control;
+        return null;
       }, ("Name", fullName));
     }
 

@@ -5,7 +5,6 @@ namespace SPViewer
   using EnvDTE;
   using Extensibility;
   using System.Runtime.InteropServices;
-  using System.Resources;
   using System.Xml;
 
   /// <summary>The object for implementing an Add-in.</summary>
